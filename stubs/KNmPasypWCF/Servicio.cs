@@ -33,7 +33,7 @@ namespace KNmPasypWCF
         public static ServiceHost Abrir(int puerto)
         {
             var host = new ServiceHost(typeof(Servicio));
-            host.AddServiceEndpoint(typeof(IKNmPasypWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKNmPasypWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + puerto + "/KNmPasypWCF");
             host.Open();
             return host;
