@@ -10,7 +10,7 @@ namespace KNmPasypBD
     [ComVisible(true)]
     public interface IKNmPasyp
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -32,8 +32,8 @@ namespace KNmPasypBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPasyp()
         {
@@ -41,7 +41,7 @@ namespace KNmPasypBD
 
         private void InicializaServer() 
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_host,g_port);
             
             if (ProgramLogin(g_data_in,out g_data_out,out g_Txterror) == 1)
             {
@@ -49,12 +49,12 @@ namespace KNmPasypBD
             }
 
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<ServiceReference.IKNmPasypWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPasypWCF>(host, port).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)

@@ -12,13 +12,13 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: host of the application server; valueB: its port. Transport security signs and encrypts
-        // the stream with Windows credentials; Mono's WCF passes the stream through unchanged.
-        public ServiceWrapper(string valueA, string valueB)
+        // Transport security signs and encrypts the stream with Windows credentials;
+        // Mono's WCF passes the stream through unchanged.
+        public ServiceWrapper(string host, string port)
         {
             string name = typeof(T).Name.Substring(1);
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, name)));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", host, port, name)));
             Channel = (T)new Canal(factory).GetTransparentProxy();
         }
 
