@@ -308,9 +308,8 @@ namespace KNmPasypBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pData_in = (object[])p_data_in;
                 object[] pData_out;
-                int ret_int = com.ProgramLogin(pData_in, out pData_out, out p_txtError);
+                int ret_int = com.ProgramLogin((object[])p_data_in, out pData_out, out p_txtError);
                 p_data_out = pData_out;
                 return ret_int;
             }
@@ -428,9 +427,8 @@ namespace KNmPasypBD
         {
             try
             {
-                object[] pArr_Programa = (object[])pArrPrograma;
                 object[] pData_out;
-                com.BuscarPathProgramaArreglo(pArr_Programa, pStParams, pStTipUsua, pStCodUsua, out pData_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData_out);
                 pDataOUT = pData_out;
 
             }
@@ -456,9 +454,7 @@ namespace KNmPasypBD
         {
             try
             {
-                object[] pData_in = (object[])pDataIN;
-                int ret_int = com.GenerarRMT(pData_in);
-                return ret_int;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException vE)
@@ -483,8 +479,7 @@ namespace KNmPasypBD
         {
             try
             {
-                object[] pData_in = (object[])pDataIN;
-                com.AsignaEmpresa(pData_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException vE)
             {
@@ -509,9 +504,8 @@ namespace KNmPasypBD
             
             try
             {
-                object[] appData = (object[])pDataIN;
                 object[] pData_out; 
-                int ret_int = com.EjecutarSQL(appData, out pData_out, out pStError);
+                int ret_int = com.EjecutarSQL((object[])pDataIN, out pData_out, out pStError);
                 pDataOUT = pData_out;
                 return ret_int;
             }
@@ -523,9 +517,8 @@ namespace KNmPasypBD
             {
                 InicializaServer();
 
-                object[] appData = (object[])pDataIN;
                 object[] pData_out; 
-                int ret_int = com.EjecutarSQL(appData, out pData_out, out pStError);
+                int ret_int = com.EjecutarSQL((object[])pDataIN, out pData_out, out pStError);
                 pDataOUT = pData_out;
                 return ret_int;
             }
@@ -533,9 +526,8 @@ namespace KNmPasypBD
             {
                 InicializaServer();
 
-                object[] appData = (object[])pDataIN;
                 object[] pData_out; 
-                int ret_int = com.EjecutarSQL(appData, out pData_out, out pStError);
+                int ret_int = com.EjecutarSQL((object[])pDataIN, out pData_out, out pStError);
                 pDataOUT = pData_out;
                 return ret_int;
             }
